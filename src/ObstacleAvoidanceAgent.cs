@@ -171,6 +171,33 @@ public class ObstacleAvoidanceAgent : MonoBehaviour, IAvoider
         _currentVelocity = navMeshAgent.velocity;
     }
 
+    void Update()
+    {
+        navMeshAgent.updatePosition = UpdatePosition;
+        navMeshAgent.updateRotation = RotateEnable && !forceDisableRotate;
+        navMeshAgent.angularSpeed = RotateSpeed;
+        if (!MoveEnable)
+        {
+            return;
+        }
+
+        Vector3 move = navMeshAgent.desiredVelocity.normalized * TargetSpeed;
+        if (ObstacleAvoidanceEnable)
+        {
+            AddLocalAvoidance(ref move);
+        }
+        navMeshAgent.velocity = move;
+
+        if (printSpeed)
+        {
+            Debug.Log("speed: " + move.magnitude);
+        }
+        if (printDeltaMove)
+        {
+            Debug.Log("deltaMove: " + move * Time.deltaTime);
+        }
+    }
+
     public void StopMove()
     {
         NativeAgent.ResetPath();
