@@ -252,11 +252,11 @@ public class ObstacleAvoidanceAgent : MonoBehaviour, IAvoider
 
     public void UseDefaultSpeed()
     {
-        // Not an early return: the zero is overwritten below, since remainingDistance is still
-        // read while the path is computing.
+        // No speed until the path is computed.
         if (navMeshAgent.pathPending)
         {
             TargetSpeed = 0;
+            return;
         }
 
         float remainDistance = navMeshAgent.remainingDistance;

@@ -71,6 +71,9 @@ public class JobTests
         agent.SetDestination(agent.transform.position + new Vector3(0, 0, 50));
         agent.UseDefaultSpeed();
         Assert.Equal(5, agent.TargetSpeed, 3);
+        agent.NativeAgent.pathPending = true;
+        agent.UseDefaultSpeed();
+        Assert.Equal(0, agent.TargetSpeed);
 
         agent.TargetSpeed = float.NaN;
         Assert.Equal(0, agent.TargetSpeed);

@@ -43,7 +43,7 @@ namespace UnityEngine.AI
         public NavMeshPath path = new NavMeshPath();
         public Vector3 velocity;
         public ObstacleAvoidanceType obstacleAvoidanceType;
-        public bool pathPending => false;
+        public bool pathPending;
         public bool updatePosition = true;
         public bool updateRotation = true;
         public float angularSpeed = 120f;
