@@ -59,7 +59,7 @@ public class ObstacleAvoidanceAgent : MonoBehaviour, IAvoider
     [SerializeField] private bool printDeltaMove = false;
 
     /// <summary>
-    /// Stored in Start but not read by the code shown.
+    /// Stored in Start; nothing reads it.
     /// </summary>
     Vector3 lastCalculatePos;
 
@@ -124,7 +124,7 @@ public class ObstacleAvoidanceAgent : MonoBehaviour, IAvoider
     }
 
     /// <summary>
-    /// Same value as CurrentSpeed, sampled in FixedUpdate rather than read live from the agent.
+    /// Same value as CurrentSpeed.
     /// </summary>
     float _currentSpeed => _currentVelocity.magnitude;
 
