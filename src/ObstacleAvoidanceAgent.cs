@@ -63,7 +63,7 @@ public class ObstacleAvoidanceAgent : MonoBehaviour, IAvoider
     /// </summary>
     Vector3 lastCalculatePos;
 
-    int m_WalkArea;
+    int m_WalkAreaMask;
 
 
     [SerializeField] private float m_AvoidanceDistance = 3f;
@@ -159,7 +159,7 @@ public class ObstacleAvoidanceAgent : MonoBehaviour, IAvoider
     {
         // Bit mask of the single "Walkable" area, passed to the avoidance query so only that area
         // counts.
-        m_WalkArea = 1 << NavMesh.GetAreaFromName("Walkable");
+        m_WalkAreaMask = 1 << NavMesh.GetAreaFromName("Walkable");
         MoveEnable = true;
         lastCalculatePos = transform.position;
     }
@@ -283,7 +283,7 @@ public class ObstacleAvoidanceAgent : MonoBehaviour, IAvoider
     {
         ObstacleManager.CalculateObstacleAvoidance(ref move,
                                                    this,
-                                                   includeNavMesh,m_WalkArea);
+                                                   includeNavMesh,m_WalkAreaMask);
     }
 
 
