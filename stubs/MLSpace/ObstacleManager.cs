@@ -42,7 +42,7 @@ namespace MLSpace
                 {
                     continue;
                 }
-                float nearness = (float)Math.Pow(1 - distance / avoider.avoidanceDistance, avoider.avoidancePower);
+                float nearness = MathF.Pow(1 - distance / avoider.avoidanceDistance, avoider.avoidancePower);
                 push += right * (Vector3.Dot(offset, right) > 0 ? -1 : 1) * avoider.avoidanceStrength * nearness;
             }
             move = (heading * avoider.persistance + push).normalized * move.magnitude;
